@@ -17,6 +17,11 @@ namespace UpdateCheck
             this.lastCheck = lastCheck;
         }
 
+        public UpdateCheck(Version currentVersion, DateTime lastCheck, string xmlUrl) : this(currentVersion, lastCheck)
+        {
+            this.xmlUrl = xmlUrl;
+        }
+
         public void CheckNewerVersion( string applicationName, out DateTime newlastCheck ) {
             if (!CheckUpdateInterval())
             {
@@ -34,9 +39,9 @@ namespace UpdateCheck
                     reader.MoveToContent();
                     while (reader.Read()) {
                         if (reader.NodeType == XmlNodeType.Element && reader.Name == applicationName) {
-                            // After the application's element is found, the flag is never cleared,
-                            // so elements of later applications can overwrite version and url.
                             correctApp = true;
+                        } else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == applicationName) {
+                            correctApp = false;
                         } else if (correctApp && reader.NodeType == XmlNodeType.Element) {
                             element = reader.Name;
                         } else if (correctApp && reader.NodeType == XmlNodeType.Text && reader.HasValue) {
@@ -57,7 +62,7 @@ namespace UpdateCheck
                 }
             } catch (Exception exc) {
                 string caption = "Error";
-                string message = string.Format("Error occurred while downloading. Deatils: {0}", exc.Message);
+                string message = string.Format("Error occurred while downloading. Details: {0}", exc.Message);
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
