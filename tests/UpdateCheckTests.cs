@@ -8,11 +8,11 @@ namespace UpdateCheck
 {
     public class UpdateCheckTests
     {
-        // Runs the checker for App 1.0 on a list file (null: a missing file), answers every dialog
-        // with answer, and returns the captions of the dialogs in the order they opened.
+        // Runs the checker for App 1.0 on a list (null: a missing file), answers every dialog with
+        // answer, and returns the dialogs' captions in order.
         private static List<string> Check(string list, DialogResult answer, DateTime lastCheck, out DateTime newlastCheck) {
             string path = Path.GetTempFileName();
-            if (list == null) File.Delete(path); else File.WriteAllText(path, list);
+            if (list == null) File.Delete(path); else File.WriteAllText(path, "<list>" + list + "</list>");
             List<string> captions = new List<string>();
             using (Timer timer = new Timer { Interval = 50 }) {
                 timer.Tick += (sender, e) => {
@@ -30,7 +30,7 @@ namespace UpdateCheck
 
         [Fact]
         public void NewerVersionPromptsOnceADay() {
-            string list = "<list><App><version>2.0</version><url>http://127.0.0.1/App.zip</url></App></list>";
+            string list = "<App><version>2.0</version><url>http://localhost/a</url></App>";
             DateTime before = DateTime.Now, newlastCheck;
             Assert.Equal(new[] { "New version detected" }, Check(list, DialogResult.No, DateTime.MinValue, out newlastCheck));
             Assert.InRange(newlastCheck, before, DateTime.Now);
@@ -40,12 +40,12 @@ namespace UpdateCheck
         }
 
         [Theory]
-        [InlineData("<list><App><version>1.0</version><url>http://127.0.0.1/App.zip</url></App></list>", DialogResult.Yes, "")]
-        [InlineData("<list><App><url>http://127.0.0.1/App.zip</url><version>2.0</version></App></list>", DialogResult.Yes, "")]
-        [InlineData("<list><App><version>2.0</version></App><Other><version>3.0</version><url>http://127.0.0.1/Other.zip</url></Other></list>", DialogResult.Yes, "")]
-        [InlineData("<list><App><version>2.0</version><url>ftp://127.0.0.1/App.zip</url></App></list>", DialogResult.Yes, "New version detected")]
+        [InlineData("<App><version>1.0</version><url>http://localhost/a</url></App>", DialogResult.Yes, "")]
+        [InlineData("<App><url>http://localhost/a</url><version>2.0</version></App>", DialogResult.Yes, "")]
+        [InlineData("<App><version>2.0</version></App><Other><version>3.0</version><url>http://localhost/b</url></Other>", DialogResult.Yes, "")]
+        [InlineData("<App><version>2.0</version><url>ftp://localhost/a</url></App>", DialogResult.Yes, "New version detected")]
         // Yes on an https url reaches Process.Start, which throws under Mono, so the error box follows.
-        [InlineData("<list><App><version>2.0</version><url>https://127.0.0.1/App.zip</url></App></list>", DialogResult.Yes, "New version detected,Error")]
+        [InlineData("<App><version>2.0</version><url>https://localhost/a</url></App>", DialogResult.Yes, "New version detected,Error")]
         [InlineData(null, DialogResult.OK, "Error")]
         public void ListRules(string list, DialogResult answer, string captions) {
             DateTime newlastCheck;
