@@ -10,7 +10,7 @@ namespace UpdateCheck
         private Version newVersion;
         private Version currentVersion;
         private string url = "";
-        private string xmlUrl = "http://updates.example/software/update.xml";
+        private string xmlUrl = "https://updates.example/software/update.xml";
         public UpdateCheck(Version currentVersion, DateTime lastCheck)
         {
             this.currentVersion = currentVersion;
